@@ -4,7 +4,7 @@ using CPC;
 
 using BaseEngine;
 using BaseEngine.VideoSurface;
-using CPC.PlatformDepended;
+using static CPC.PlatformDepended;
 using CPC.Engines;
 using CPC.Engines.ProgEngine;
 using CPC.Engines.SystemPlayers;

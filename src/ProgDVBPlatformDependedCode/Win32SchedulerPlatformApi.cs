@@ -1,6 +1,6 @@
 using CPC;
 using CPC.Scheduler;
-using CPC.PlatformDepended;
+using static CPC.PlatformDepended;
 
 using CommonWin32;
 

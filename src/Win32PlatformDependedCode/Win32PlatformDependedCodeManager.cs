@@ -18,14 +18,14 @@ namespace Win32PlatformDependedCode
             }
 
             CPC.PlatformDepended.PlatformDeviceInfo = new Win32PlatformDeviceInfo ();
-            CPC.PlatformDepended.FileSystem = new MeldaTraPlatformDependedCode.Win32FileSystem();
-            CPC.PlatformDepended.EnginesCreator = new MeldaTraPlatformDependedCode.Win32PlaybackEnginesCreator();
-            CPC.PlatformDepended.SchedulerPlatformApi = new MeldaTraPlatformDependedCode.Win32SchedulerPlatformApi();
-            CPC.PlatformDepended.AudioPlatformApi = new MeldaTraPlatformDependedCode.Win32AudioPlatformApi();
-            CPC.PlatformDepended.Sync = new MeldaTraPlatformDependedCode.NetServiceSync();
-            CPC.PlatformDepended.Localization = new MeldaTraPlatformDependedCode.NetServiceLocalization();
-            CPC.PlatformDepended.SystemFunctions = new MeldaTraPlatformDependedCode.NetServiceSystemFunctions();
-            CPC.PlatformDepended.Dialogs = new MeldaTraPlatformDependedCode.NetServiceCPCDialogs();
+            CPC.PlatformDepended.FileSystem = new ProgDVBPlatformDependedCode.Win32FileSystem();
+            CPC.PlatformDepended.EnginesCreator = new ProgDVBPlatformDependedCode.Win32PlaybackEnginesCreator();
+            CPC.PlatformDepended.SchedulerPlatformApi = new ProgDVBPlatformDependedCode.Win32SchedulerPlatformApi();
+            CPC.PlatformDepended.AudioPlatformApi = new ProgDVBPlatformDependedCode.Win32AudioPlatformApi();
+            CPC.PlatformDepended.Sync = new ProgDVBPlatformDependedCode.NetServiceSync();
+            CPC.PlatformDepended.Localization = new ProgDVBPlatformDependedCode.NetServiceLocalization();
+            CPC.PlatformDepended.SystemFunctions = new ProgDVBPlatformDependedCode.NetServiceSystemFunctions();
+            CPC.PlatformDepended.Dialogs = new ProgDVBPlatformDependedCode.NetServiceCPCDialogs();
         }
 
     }

@@ -248,7 +248,7 @@ namespace EngineWrapper.ProgEngine
 
         #region Graph
 
-        public override IntPtr EnAPI_Graph_SetSurfaceOrParentWnd(GraphID id, VideoSurface.VideoSurfaceWrapper v, string debugStr)
+        public override IntPtr EnAPI_Graph_SetSurfaceOrParentWnd(GraphID id, BaseEngine.VideoSurface.VideoSurfaceWrapper v, string debugStr)
         {
             IntPtr resultAsWnd = IntPtr.Zero;
             {
