@@ -20,6 +20,8 @@ namespace NetSchedulerService.Tests
 
         static TestData()
         {
+            if (Directory.Exists(Path.Combine(DataFolder, "Logs")))
+                Directory.Delete(Path.Combine(DataFolder, "Logs"), true);
             File.WriteAllText(Path.Combine(DataFolder, "ProgTV.ini"), "[Options]\nEnableLogs=1\n");
             Save("Channels.xml", new List<Channel> { DasErste, Zdf, CableOne });
             EpgEvent news = new EpgEvent { m_ChannelID = DasErste.m_ID, m_UtcStart = DateTime.UtcNow.AddHours(-1), m_Duration = 7200, m_Name = "Tagesschau" };
@@ -51,18 +53,20 @@ namespace NetSchedulerService.Tests
             return folder;
         }
 
+        public static void Setup(string recordFolder, bool dualTuner, params SchedulerItem[] items)
+        {
+            File.WriteAllText(Path.Combine(DataFolder, "ProgTV.win.ini"), string.Format("[Options]\nDualTunerEnabled={0}\n[AVManager_Record]\nRecordPath={1}\nRecordFormat=%channel%_%name%\n",
+                dualTuner ? 1 : 0, recordFolder));
+            Save("Scheduler.xml", new List<SchedulerItem>(items));
+        }
+
         public static ServiceSchedulerManager Start(string recordFolder, bool dualTuner, params SchedulerItem[] items)
         {
-            string ini = Path.Combine(DataFolder, "ProgTV.win.ini");
-            File.WriteAllText(ini, string.Format("[Options]\nDualTunerEnabled={0}\n[AVManager_Record]\nRecordPath={1}\nRecordFormat=%channel%_%name%\n",
-                dualTuner ? 1 : 0, recordFolder));
-            File.SetLastWriteTimeUtc(ini, DateTime.UtcNow.AddSeconds(Interlocked.Increment(ref g_IniVersion)));
-            Save("Scheduler.xml", new List<SchedulerItem>(items));
+            Setup(recordFolder, dualTuner, items);
             ServiceSchedulerManager service = new ServiceSchedulerManager();
             Assert.True(service.Start(false));
             return service;
         }
-        static int g_IniVersion = 0;
 
         public static void WaitFor(Func<bool> condition, int seconds = 20)
         {
