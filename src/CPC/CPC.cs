@@ -196,7 +196,6 @@ namespace CPC.Customization
 {
     public enum ECpcPlatform
     {
-        Windows,
         RaspberryPi
     }
 

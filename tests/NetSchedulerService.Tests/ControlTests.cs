@@ -19,10 +19,10 @@ namespace NetSchedulerService.Tests
             return lines;
         }
 
-        static ServiceSchedulerManager StartRecording()
+        static ServiceSchedulerManager StartRecording(int duration = 30)
         {
             string folder = NewFolder();
-            ServiceSchedulerManager service = Start(folder, false, Item(7, DasErste, -1, 30));
+            ServiceSchedulerManager service = Start(folder, false, Item(7, DasErste, -1, duration));
             WaitFor(() => Directory.GetFiles(folder).Length == 1);
             return service;
         }
@@ -64,9 +64,9 @@ namespace NetSchedulerService.Tests
         }
 
         [Fact]
-        public void ForceDuringRecordStopsEngineAndGivesControl()
+        public void ForceDuringRecordStopsEngineAndGivesControlUntilApplicationCloses()
         {
-            ServiceSchedulerManager service = StartRecording();
+            ServiceSchedulerManager service = StartRecording(8);
             try
             {
                 using (TcpClient client = new TcpClient("127.0.0.1", 21800))
@@ -74,6 +74,8 @@ namespace NetSchedulerService.Tests
                     Ask(client, "FORCE", "CONTROL_TO_UI");
                     Assert.False(service._EngineAndProvidersManager.IsStarted);
                 }
+                WaitFor(() => service._EngineAndProvidersManager.IsStarted);
+                WaitFor(() => !service._EngineAndProvidersManager.IsStarted);
             }
             finally
             {

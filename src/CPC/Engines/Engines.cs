@@ -17,7 +17,8 @@ namespace CPC.Engines
         {
             IEnginePlatformApi.g_EnginePlatformApi.EnAPI_Stop();
             Main.g_Graphs.Clear();
-            RecordProcessID.g_ActiveRecords.Clear();
+            foreach (RecordProcessID id in RecordProcessID.g_ActiveRecords.ToArray())
+                StaticEngineEvents.OnUpdateRecordState(id.GetGraphID(), id.GetID(), ERecordUpdateType.RecordStopped, id.m_FileName, ESchedulerCommand.None);
         }
     }
 
