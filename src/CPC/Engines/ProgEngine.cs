@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using BaseEngine;
 using BaseEngine.PCL;
@@ -7,7 +6,6 @@ using BaseEngine.VideoSurface;
 using BaseTypes;
 using CPC.Customization;
 using CPC.Scheduler;
-using Providers;
 
 namespace CPC.Engines.ProgEngine
 {
