@@ -24,8 +24,14 @@ namespace NetSchedulerService.Tests
                 WaitFor(() => LogCount("OnUpdateDynamicUrl Error! No provider!") > noProvider);
                 Assert.Equal(DasErste.ToEngineString(), IEnginePlatformApi.g_EnginePlatformApi.EnAPI_Graph_GetChannel(graph));
 
-                DirectEngineApiBackApi.OnUpdateDynamicUrl(graph.UnsafeID, Zdf.ToEngineString());
+                string channelRightAfterCall = null;
+                CPC.PlatformDepended.Sync.AsyncCall(() =>
+                {
+                    DirectEngineApiBackApi.OnUpdateDynamicUrl(graph.UnsafeID, Zdf.ToEngineString());
+                    channelRightAfterCall = IEnginePlatformApi.g_EnginePlatformApi.EnAPI_Graph_GetChannel(graph);
+                });
                 WaitFor(() => IEnginePlatformApi.g_EnginePlatformApi.EnAPI_Graph_GetChannel(graph) == Zdf.ToEngineString());
+                Assert.Equal(DasErste.ToEngineString(), channelRightAfterCall);
             }
             finally
             {
