@@ -25,7 +25,7 @@ namespace CommonWin32.ProgService
 
         static TcpListener g_Listener;
         static TcpClient g_Client;
-        static StringBuilder g_Received = new StringBuilder();
+        static string g_Received = "";
 
         public static bool Server_ConnectionInit(string exePath, Tools.Log log)
         {
@@ -106,8 +106,7 @@ namespace CommonWin32.ProgService
 
         static string ReadLine(int ms)
         {
-            string received = g_Received.ToString();
-            if (received.IndexOf('\n') < 0)
+            if (g_Received.IndexOf('\n') < 0)
             {
                 if (!g_Client.Client.Poll(ms * 1000, SelectMode.SelectRead))
                     return null;
@@ -125,17 +124,14 @@ namespace CommonWin32.ProgService
                     CloseClient();
                     return null;
                 }
-                received += Encoding.UTF8.GetString(buffer, 0, count);
+                g_Received += Encoding.UTF8.GetString(buffer, 0, count);
             }
-            int end = received.IndexOf('\n');
-            g_Received.Clear();
+            int end = g_Received.IndexOf('\n');
             if (end < 0)
-            {
-                g_Received.Append(received);
                 return null;
-            }
-            g_Received.Append(received.Substring(end + 1));
-            return received.Substring(0, end).Trim();
+            string line = g_Received.Substring(0, end).Trim();
+            g_Received = g_Received.Substring(end + 1);
+            return line;
         }
 
         static bool Send(string text)
@@ -159,7 +155,7 @@ namespace CommonWin32.ProgService
         {
             g_Client?.Close();
             g_Client = null;
-            g_Received.Clear();
+            g_Received = "";
         }
     }
 }
