@@ -2,6 +2,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 using static NetSchedulerService.Tests.TestData;
 
@@ -71,6 +72,7 @@ namespace NetSchedulerService.Tests
             using (Process process = Process.Start(new ProcessStartInfo("mono-service", arguments) { UseShellExecute = false }))
             {
                 WaitFor(CanConnect);
+                Thread.Sleep(1000);
                 Process.Start("kill", "-TERM " + process.Id).WaitForExit();
                 Assert.True(process.WaitForExit(20000));
             }
