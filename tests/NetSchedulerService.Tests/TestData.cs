@@ -81,8 +81,9 @@ namespace NetSchedulerService.Tests
             string file = Path.Combine(DataFolder, "Logs", "Service", "Scheduler.log");
             if (!File.Exists(file))
                 return 0;
-            using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                return reader.ReadToEnd().Split(new string[] { text }, StringSplitOptions.None).Length - 1;
+            lock (SchedulerProcessor.g_Log)
+                using (StreamReader reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    return reader.ReadToEnd().Split(new string[] { text }, StringSplitOptions.None).Length - 1;
         }
 
         public static bool CanConnect()
