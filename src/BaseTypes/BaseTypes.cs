@@ -40,7 +40,7 @@ namespace BaseTypes
         public static Channel0 FromEngineString(string text)
         {
             Channel0 channel = new Channel0();
-            foreach (string field in text.Split(';'))
+            foreach (string field in text.Split(new char[] { ';' }, 3))
             {
                 string[] pair = field.Split(new char[] { '=' }, 2);
                 if (pair[0] == "DevID")

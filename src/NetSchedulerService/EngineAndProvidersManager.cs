@@ -52,7 +52,8 @@ namespace NetSchedulerService
             g_EngineAndProvidersManager = this;
             _RecordSessionsManager = gm;
 
-            EnginePreinitialization();
+            if (!EnginePreinitialization())
+                return false;
 
             bool bStarted = Start();
             if (bStarted)

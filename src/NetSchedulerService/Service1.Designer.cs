@@ -31,7 +31,7 @@ namespace NetSchedulerService
             // 
             // Service1
             // 
-            this.ServiceName = "ProgNetScheduler";
+            this.ServiceName = "ProgDVBService";
         }
 
         #endregion

@@ -153,7 +153,13 @@ namespace NetSchedulerService
                 string File = Path.Combine(sp, fname);
             if (System.IO.File.Exists(File))
             {
-                System.IO.File.Delete(File);
+                try
+                {
+                    System.IO.File.Delete(File);
+                }
+                catch
+                {
+                }
             }
 
                 _LogsPath = Path.Combine(_LogsPath, "Service");

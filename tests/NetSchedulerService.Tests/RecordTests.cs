@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Threading;
 using BaseEngine;
@@ -52,6 +53,25 @@ namespace NetSchedulerService.Tests
             {
                 WaitFor(() => LogCount("Channel not found!") > attempts && !service._EngineAndProvidersManager.IsStarted);
                 Assert.Empty(Directory.GetFiles(folder));
+            }
+            finally
+            {
+                service.Stop2();
+            }
+        }
+
+        [Fact]
+        public void FailedSetChannelIsRetriedInTheItemsWindow()
+        {
+            string folder = NewFolder();
+            BaseTypes.Channel arte = NewChannel(1, 103, "Arte");
+            int attempts = LogCount("Channel not found!");
+            ServiceSchedulerManager service = Start(folder, false, Item(1, arte, -1, 8));
+            try
+            {
+                WaitFor(() => LogCount("Channel not found!") > attempts);
+                Save("Channels.xml", new List<BaseTypes.Channel> { DasErste, Zdf, CableOne, arte });
+                WaitFor(() => File.Exists(Path.Combine(folder, "Arte_.ts")));
             }
             finally
             {

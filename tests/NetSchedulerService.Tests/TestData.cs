@@ -28,13 +28,13 @@ namespace NetSchedulerService.Tests
             Save("Epg.xml", new List<EpgEvent> { news });
         }
 
-        static Channel NewChannel(uint devID, int sid, string caption)
+        public static Channel NewChannel(uint devID, int sid, string caption)
         {
             ChannelID id = new ChannelID { m_DevID = new DeviceID { All = devID }, m_Sid = sid };
             return new Channel { m_ID = id, m_Caption = caption, m_TunerType = ETunerType.DVB_S };
         }
 
-        static void Save<T>(string name, List<T> list)
+        public static void Save<T>(string name, List<T> list)
         {
             using (FileStream stream = File.Create(Path.Combine(DataFolder, name)))
                 new XmlSerializer(typeof(List<T>)).Serialize(stream, list);

@@ -92,9 +92,9 @@ namespace CPC.Engines.ProgEngine
             g_InitParams = prm;
             if (m_bPreinited)
                 return true;
-            m_bPreinited = true;
             OsWrapper.EnAPI_EnableLog(logPath, (int)logMode);
             bool result = OsWrapper.EnAPI_Preinit(false, prm.configPath, false, false, true, (int)CpcEnginesCustomManager.EngineModeMask, "", false, false);
+            m_bPreinited = result;
             cardName = OsWrapper.GetAboutEngineInfo();
             return result;
         }

@@ -145,6 +145,11 @@ namespace CPC.Scheduler
                 bool isError;
                 SRecordStartParams recordParams = new SRecordStartParams();
                 recordParams.m_GraphID = performance.ICommandPerformance_SetChannel(item, item.m_UtcStartTime, channelParams, out isError);
+                if (isError)
+                {
+                    g_StartedItems.Remove(item);
+                    continue;
+                }
                 recordParams.m_FileName = item.m_FileName;
                 recordParams.m_FinishAction = item.m_FinishCommand;
                 recordParams.m_ClipDurationOr0 = (int)Math.Ceiling((utcEnd - utcNow).TotalSeconds);
