@@ -313,7 +313,7 @@ namespace NetSchedulerService
         }
 
         
-        BaseEngine.GraphID GetChaphByChannelID(BaseTypes.ChannelID chID)
+        BaseEngine.GraphID GetGraphByChannelID(BaseTypes.ChannelID chID)
         {
             BaseEngine.GraphDescriptionList graphs = CPC.Engines.Main.Engines.Current.Engine_GetGraphDescriptionList();
 
@@ -341,7 +341,7 @@ namespace NetSchedulerService
                 return BaseEngine.GraphID.Invalid();
             }
             
-            BaseEngine.GraphID graphID = GetChaphByChannelID(p.m_ChannelID);
+            BaseEngine.GraphID graphID = GetGraphByChannelID(p.m_ChannelID);
             if (graphID.IsInvalid)
             {
                 ServiceTools.Log("Set channel");
