@@ -18,7 +18,7 @@ namespace NetSchedulerService
         /// </summary>
         static void Main()
         {
-            NoPLCImpementation.Init(null);
+            NoPCLImplementation.Init(null);
 
             string[] args = Environment.GetCommandLineArgs(); 
             if (args != null && args.Length == 2)

@@ -82,7 +82,7 @@ namespace NetSchedulerService
         {
             m_bConsoleMode = is_console;
 
-            NoPCLImp.NoPLCImpementation.Init(null);
+            NoPCLImp.NoPCLImplementation.Init(null);
             CPC.Customization.GlobalCPC.CpcPlatform = CPC.Customization.ECpcPlatform.RaspberryPi;
 
             EngineAndProvidersManager.PreinitCPC();

@@ -27,11 +27,11 @@ namespace NoPCL
 
 namespace NoPCLImp
 {
-    public class NoPLCImpementation : IApiOwner
+    public class NoPCLImplementation : IApiOwner
     {
         public static void Init(IApiOwner owner)
         {
-            API.Owner = owner ?? new NoPLCImpementation();
+            API.Owner = owner ?? new NoPCLImplementation();
         }
 
         public PclFolder Folder_FromPath(string path)
