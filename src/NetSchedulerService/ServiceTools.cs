@@ -42,14 +42,14 @@ namespace NetSchedulerService
             return GetApplicationDataPath() + "ProgDVBModules.ini";
         }
 
-        static NetIniFile m_ini2 = null;
+        static NetIniFile m_CommonIni = null;
         static NetIniFile m_OsIni = null;
         public static NetIniFile UI_CommonIni
         {
             get
             {
-                if (m_ini2 == null) m_ini2 = new NetIniFile(GetApplicationDataPathFolder().OpenFileInfo("ProgTV.ini"), true, null);
-                return m_ini2;
+                if (m_CommonIni == null) m_CommonIni = new NetIniFile(GetApplicationDataPathFolder().OpenFileInfo("ProgTV.ini"), true, null);
+                return m_CommonIni;
             }
         }
 
