@@ -126,7 +126,6 @@ namespace NetSchedulerService
                 EnginePlatformApiCPCImp.g_DefaultEnginePlatformApi.OsWrapper.EnAPI_EnableLog(ServiceTools.GetLogsDirectoryPathAndRemeveOld(""), ServiceTools.IsLogsEnabled() ? 1 : 0);
             }
             CpcApi2.Init(new CDCPCOwner());
-            string configPath = Path.Combine(ServiceTools.GetApplicationDataPath(), "ProgTV.ini");
 
             CpcEnginesOptions.LoadSettingsIfFirstTime(new NetIniFile(new PclFileImp(GetConfigOsName()), false), new NetIniFile(new PclFileImp(GetConfigCommonName()), false));
         }
@@ -181,8 +180,6 @@ namespace NetSchedulerService
         bool Start()
         {
             ServiceTools.Log("Starting");
-            
-            System.Globalization.CultureInfo curruIC = System.Threading.Thread.CurrentThread.CurrentUICulture;
 
             {
                 CPC.Customization.GlobalCPC.IsWinCodecsMode = true;
@@ -307,8 +304,7 @@ namespace NetSchedulerService
             BaseTypes.Channel ch = ChList.ChannelList._m.FindChannel(ch2.m_ID);
             if (ch == null)
                 ch = ch2.ToNormalChannel();//не уверенно
-            List<ProviderParams> provInfos = new List<ProviderParams>();
-            provInfos = TvSourcesManager._m.FindSameDiseqTreeItems(provider, ch.m_ID);
+            List<ProviderParams> provInfos = TvSourcesManager._m.FindSameDiseqTreeItems(provider, ch.m_ID);
             
             DateTime utcTime = CrossPlatformCpp.ChannelTime.GetTimeForOtt();
 

@@ -17,10 +17,7 @@ namespace ProgDVBPlatformDependedCode
 	{
 		public override IBaseEngine Engines_CreatePlaybackEngine(GraphID graphID, EPlaybackEngineType way, ref string error)
 		{
-			IBaseEngine engine = base.Engines_CreatePlaybackEngine(graphID, way, ref error);
-			if (engine != null)
-				return engine;
-			return null;
+			return base.Engines_CreatePlaybackEngine(graphID, way, ref error);
 		}
 
 		public override BaseUIPlayerImplementation IMediaPlayerPlusOwner_CreatePlayerImplementation(MediaPlayerOwnerForEngine owner)

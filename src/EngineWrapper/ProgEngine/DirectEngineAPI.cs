@@ -405,9 +405,7 @@ namespace EngineWrapper.ProgEngine
             long val = 0;
             try
             {
-                long D = (st == DateTime.MinValue) ? 0 : st.ToFileTimeUtc();
-                val = D;
-                val = D;
+                val = (st == DateTime.MinValue) ? 0 : st.ToFileTimeUtc();
             }
             catch { }
             return CPAPI_Graph_GetTimeshiftIcon(0, val);
